@@ -160,6 +160,7 @@ public class CanvasManager : MonoBehaviour {
 		var perms = new List<string>(){"public_profile", "user_friends", "publish_actions"};
 		FacebookManager.Instance.LoginWithPublish(perms, () => {
 			Debug.Log ("Loggedin successfully");
+			HidePreloader ();
 			ShowUserProfile ();
 			// If FB login is true, send token to PlayFab connect logic
 			LoginWithFacebook (AccessToken.CurrentAccessToken.TokenString);

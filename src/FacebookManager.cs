@@ -270,15 +270,8 @@ public class FacebookManager
 		JSONNode data = rootNode["data"];
 		for (int i = 0; i < data.Count; i++)
 		{
-			// Each entry in data is an object, and every one of its keys is added, so field names
-			// such as "permission" and "status" end up in the list rather than the permission
-			// values themselves.
-			JSONClass obj = data[i].AsObject;
-			for (int j = 0; j < obj.Count; j++)
-			{
-				string jsonKey = obj.KeyAtIndex(j);
-				permissions.Add(jsonKey);
-			}
+			// Each entry in data is an object such as {"permission":"user_friends","status":"granted"}.
+			permissions.Add((string) data[i]["permission"]);
 		}
 
 		return permissions;

@@ -37,6 +37,9 @@ public class MobileLoginManager : MonoBehaviour {
 				if (fbMgr.LoggedIn) {
 					Debug.Log("Already logged in");
 					loginFBButton.gameObject.GetComponent<Button>().interactable = false;
+					ShowUserProfile ();
+					// If FB login is true, send token to PlayFab connect logic
+					LoginWithFacebook (AccessToken.CurrentAccessToken.TokenString);
 				} else {
 					Debug.Log("Not yet login!");
 					// Call game data for login check
@@ -60,6 +63,7 @@ public class MobileLoginManager : MonoBehaviour {
 		var perms = new List<string>(){"public_profile", "user_friends"};
 		FacebookManager.Instance.Login(perms, () => {
 			loginFBButton.gameObject.GetComponent<Button>().interactable = false;
+			ShowUserProfile ();
 			// If FB login is true, send token to PlayFab connect logic
 			LoginWithFacebook (AccessToken.CurrentAccessToken.TokenString);
 

@@ -160,7 +160,7 @@ namespace InitScriptName{
 
 			if(pauseStatus == true){
 				if(FreeCoinsTimer > 0){
-					PlayerPrefs.SetFloat("RestLifeTimer",FreeCoinsTimer);
+					PlayerPrefs.SetFloat("FreeCoinsTimer",FreeCoinsTimer);
 				}
 				PlayerPrefs.SetString("DateOfExit", System.DateTime.Now.ToString ());
 				// Save data locally if not login to facebook or playfab
