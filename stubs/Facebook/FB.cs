@@ -78,7 +78,7 @@ namespace Facebook.Unity
 	public static class FB
 	{
 		static JsonObject graph;
-		static HashSet<string> granted = new HashSet<string> ();
+		static HashSet<string> granted;
 		static int sentRequests;
 
 		// The graph as the stand-in holds it now, with "sent_requests" and "posts" recorded.
@@ -90,7 +90,7 @@ namespace Facebook.Unity
 		{
 			graph = JsonNode.Parse (File.ReadAllText (Environment.GetEnvironmentVariable ("FB_GRAPH_FILE") ?? "stubs/Facebook/graph.json")).AsObject ();
 			AccessToken.CurrentAccessToken = null;
-			granted.Clear ();
+			granted = new HashSet<string> ();
 			if (graph ["saved_session"] is JsonArray permissions)
 				StartSession (Strings (permissions));
 			onInitComplete ();

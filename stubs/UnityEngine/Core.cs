@@ -23,7 +23,9 @@ namespace UnityEngine
 	public static class Time
 	{
 		public static float time { get; internal set; }
-		public static float timeScale = 1;
+		static float? scale;
+
+		public static float timeScale { get { return scale ?? 1; } set { scale = value; } }
 	}
 
 	public static class Application

@@ -11,13 +11,18 @@ namespace UnityEngine
 	{
 		public const float FrameTime = 1 / 16f;
 
-		internal static List<GameObject> roots = new List<GameObject> ();
-		internal static List<Coroutine> coroutines = new List<Coroutine> ();
-		internal static List<GameObject> doomed = new List<GameObject> ();
+		// A fresh app's state is every field's default: the lists are made at first use.
+		static List<GameObject> rootList, doomedList;
+		static List<Coroutine> coroutineList;
+		static List<KeyValuePair<string, Action>> sceneList;
 		internal static bool loading;
 		internal static double now;
 		internal static long frames;
-		static List<KeyValuePair<string, Action>> scenes = new List<KeyValuePair<string, Action>> ();
+
+		internal static List<GameObject> roots { get { return rootList ??= new List<GameObject> (); } }
+		internal static List<GameObject> doomed { get { return doomedList ??= new List<GameObject> (); } }
+		internal static List<Coroutine> coroutines { get { return coroutineList ??= new List<Coroutine> (); } }
+		static List<KeyValuePair<string, Action>> scenes { get { return sceneList ??= new List<KeyValuePair<string, Action>> (); } }
 
 		public static string SceneName { get; private set; }
 		public static int SceneIndex { get; private set; }
