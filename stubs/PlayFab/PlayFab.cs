@@ -105,6 +105,11 @@ namespace PlayFab
 			return new PlayFabError { Error = code, HttpCode = httpCode, ErrorMessage = message };
 		}
 
+		static PlayFabError NotLoggedIn ()
+		{
+			return Error (PlayFabErrorCode.NotAuthenticated, 401, "This API method requires a logged-in player");
+		}
+
 		public static void LoginWithFacebook (LoginWithFacebookRequest request, LoginWithFacebookCallback resultCallback, Action<PlayFabError> errorCallback, object customData)
 		{
 			if (string.IsNullOrEmpty (request.AccessToken)) {
@@ -138,7 +143,7 @@ namespace PlayFab
 			Dictionary<string, Account> accounts = Load ();
 			Account account = accounts.Values.FirstOrDefault (a => loggedIn != null && a.PlayFabId == loggedIn);
 			if (account == null) {
-				errorCallback (Error (PlayFabErrorCode.NotAuthenticated, 401, "This API method requires a logged-in player"));
+				errorCallback (NotLoggedIn ());
 				return;
 			}
 			foreach (KeyValuePair<string, string> pair in request.Data)
@@ -155,7 +160,7 @@ namespace PlayFab
 		public static void GetUserData (GetUserDataRequest request, Action<GetUserDataResult> resultCallback, Action<PlayFabError> errorCallback)
 		{
 			if (loggedIn == null) {
-				errorCallback (Error (PlayFabErrorCode.NotAuthenticated, 401, "This API method requires a logged-in player"));
+				errorCallback (NotLoggedIn ());
 				return;
 			}
 			string id = request.PlayFabId ?? loggedIn;

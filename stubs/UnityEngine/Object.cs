@@ -26,8 +26,7 @@ namespace UnityEngine
 
 		static GameObject Copy (GameObject original, Transform parent)
 		{
-			GameObject copy = new GameObject (original.name) { live = false };
-			copy.SetActiveQuietly (original.activeSelf);
+			GameObject copy = new GameObject (original.name) { live = false, active = original.activeSelf };
 			foreach (Component component in original.components.Where (c => !(c is Transform)))
 				copy.components.Add (component.CloneFor (copy));
 			foreach (Transform child in original.transform)
@@ -51,7 +50,7 @@ namespace UnityEngine
 
 	public class GameObject : Object
 	{
-		bool active = true;
+		internal bool active = true;
 		internal bool live = !Engine.loading, destroyed;
 		internal List<Component> components = new List<Component> ();
 
@@ -74,11 +73,6 @@ namespace UnityEngine
 		{
 			active = value;
 			Engine.Refresh (this);
-		}
-
-		internal void SetActiveQuietly (bool value)
-		{
-			active = value;
 		}
 
 		public T AddComponent<T> () where T : Component, new()
