@@ -94,6 +94,7 @@ public static class Scenes
 		RequestListManager requests = Make<RequestListManager> ("AppRequestsPanel", menu, false);
 		requests.acceptButton = MakeButton ("AcceptRequest", requests.transform, requests.AcceptRequest);
 		requests.acceptButton.interactable = false;
+		MakeButton ("CloseAppRequestsPanel", requests.transform, () => requests.gameObject.SetActive (false));
 		requests.loadingScreen = Make ("Loading", requests.transform);
 		requests.textures = new [] { Sprite.Create (new Texture2D (50, 50) { name = "gift" }, new Rect (0, 0, 50, 50), new Vector2 (0.5f, 0.5f)) };
 		Make ("RequestListPanel_ScrollView", requests.transform);

@@ -24,6 +24,7 @@ public class CanvasManager : MonoBehaviour {
 	private List<LeaderboardEntry> mLeaderboard = null;
 	private GameObject instantiatedEntry;
 	private int entrycount;
+	private int picturesPending;
 	public GameObject prefabEntry;
 
 	void Awake() {
@@ -74,23 +75,28 @@ public class CanvasManager : MonoBehaviour {
 				}
 				// Store friends leaderboard list data to use in leaderboard display
 				mLeaderboard = leaderboard;
+				picturesPending = mLeaderboard.Count;
 				// cycle through leaderboard entries from FB to retrieve friends profile pictures
 				foreach (var l in mLeaderboard) {
 					var lbEntry = l;
 
 					FacebookManager.Instance.RequestPicture(l.Id, 50, 50, false, texture => {
 						lbEntry.Picture = texture;
-					}, reason => {});
+						picturesPending--;
+					}, reason => {
+						picturesPending--;
+					});
 				}
-			}, reason => {});
-			// Call PopulateUI Coroutine, which waits 5 seconds, allowing leaderboard data time to return.
+			}, reason => Debug.LogError (reason));
+			// Call PopulateUI Coroutine, which waits until the leaderboard data and its pictures have returned.
 			StartCoroutine("PopulateUI");
 		}
 	}
 
 	IEnumerator PopulateUI() {
 		Debug.Log ("PopulateUI");
-		yield return new WaitForSeconds(5); 
+		while (mLeaderboard == null || picturesPending > 0)
+			yield return null;
 		LoadFBLeaderboardEntries ();
 	}
 		
@@ -110,7 +116,8 @@ public class CanvasManager : MonoBehaviour {
 				var textElements = instantiatedEntry.GetComponentsInChildren<Text>();
 				var imageElements = instantiatedEntry.GetComponentsInChildren<Image>();
 				//this allows us to edit the entry picture
-				imageElements [1].sprite = Sprite.Create(l.Picture, new Rect(0, 0, 50, 50),  new Vector2(0.5f,0.5f));
+				if (l.Picture != null)
+					imageElements [1].sprite = Sprite.Create(l.Picture, new Rect(0, 0, 50, 50),  new Vector2(0.5f,0.5f));
 				//their rank and name
 				textElements[0].text = ""+i;
 				textElements[1].text = ""+l.Name;
@@ -238,6 +245,7 @@ public class CanvasManager : MonoBehaviour {
 		} else {
 			errorMessage = string.Format("Error {0}: {1}", error.HttpCode, error.ErrorMessage);
 		}
+		Debug.LogError (errorMessage);
 
 		// If not login to PlayFab and FB is login, logout from facebook
 		if (FB.IsLoggedIn) {

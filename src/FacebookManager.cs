@@ -114,9 +114,8 @@ public class FacebookManager
 	public void Login(List<string> permissionString, Facebook.Callback successCallback, Facebook.Callback<string> errorCallback)
 	{
 		FB.LogInWithReadPermissions (permissionString, delegate(ILoginResult result) {
-            // Only Error is checked, so a cancelled login with no error still reaches the success
-            // callback.
-            if (result.Error != null)
+            // A cancelled login has no error and no session, so it goes to the error callback too.
+            if (result.Error != null || result.Cancelled)
             {
 				errorCallback(result.Error);
             } 
@@ -129,7 +128,7 @@ public class FacebookManager
 
 	public void LoginWithPublish(List<string> permissionString,Facebook.Callback successCallback, Facebook.Callback<string> errorCallback){
 		FB.LogInWithPublishPermissions(permissionString, delegate(ILoginResult result) {
-			if (result.Error != null)
+			if (result.Error != null || result.Cancelled)
 			{
 				errorCallback(result.Error);
 			} 

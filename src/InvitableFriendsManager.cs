@@ -38,8 +38,8 @@ public class InvitableFriendsManager : MonoBehaviour
         Debug.Log("CalInvitableFriends");
         if (FacebookManager.Instance.LoggedIn)
         {
-            // The pictures load asynchronously, after this callback, so Picture may still be null
-            // when the list is drawn.
+            // The pictures load asynchronously, after this callback; the list is drawn once all
+            // of them have arrived.
             FacebookManager.Instance.GetInvitableFriends((List<Facebook.InvitableFriend> invitableFriends) => {
                 mInvitableFriends = invitableFriends;
 
@@ -54,11 +54,10 @@ public class InvitableFriendsManager : MonoBehaviour
                     });
                 }
             }, (string reason) => {
-
+                Debug.LogError(reason);
             });
 
-            // Rows are built after a fixed 20-second delay instead of when the data arrives; if
-            // loading takes longer, the list is not drawn.
+            // Rows are built once the friends and all their pictures have arrived.
             StartCoroutine("PopulateUI");
         }
     }
@@ -66,9 +65,10 @@ public class InvitableFriendsManager : MonoBehaviour
     IEnumerator PopulateUI()
     {
         Debug.Log("PopulateUI");
-        yield return new WaitForSeconds(20);
+        while (mInvitableFriends == null || mInvitableFriends.Exists(f => f.Picture == null))
+            yield return null;
 
-        // Load data after waiting time specified above
+        // Load data once it has arrived
         LoadInvitableFriends();
     }
 
@@ -85,9 +85,9 @@ public class InvitableFriendsManager : MonoBehaviour
                 instantiatedEntry = Instantiate(prefabEntry, transform.position, transform.rotation) as GameObject;
                 instantiatedEntry.transform.SetParent(GameObject.Find("InvitableFriendsPanel_ScrollView").transform, false);
                 UnityEngine.UI.Image imgs = instantiatedEntry.GetComponentInChildren<UnityEngine.UI.Image>();
-                // The sprite rect is 64 by 64 to match both the requested picture size and the
-                // texture made in LoadPictureEnumerator.
-                imgs.sprite = Sprite.Create(entry.Picture, new Rect(0, 0, 64, 64), new Vector2(.5f, .5f));
+                // The sprite rect is the whole picture, which LoadImageIntoTexture sizes to the
+                // downloaded image, whatever the requested 64 by 64.
+                imgs.sprite = Sprite.Create(entry.Picture, new Rect(0, 0, entry.Picture.width, entry.Picture.height), new Vector2(.5f, .5f));
                 UnityEngine.UI.Text EntryText = instantiatedEntry.GetComponentInChildren<UnityEngine.UI.Text>();
                 EntryText.text = "" + entry.Name;
                 instantiatedEntry.name = "UserId" + entry.Id;

@@ -9,6 +9,7 @@ public class LeaderboardManager : MonoBehaviour
     List<Facebook.LeaderboardEntry> mLeaderboard;
     GameObject instantiatedEntry; //Private variable to store a reference to the entry gameobject
     private int entrycount = 0;
+    private int picturesPending = 0;
     public GameObject prefabEntry; //Public variable to store a reference to the entry prefab
 
     // Use this for initialization
@@ -30,18 +31,20 @@ public class LeaderboardManager : MonoBehaviour
                     entrycount++;
                 }
                 mLeaderboard = leaderboard;
+                picturesPending = mLeaderboard.Count;
 				
                 foreach (Facebook.LeaderboardEntry entry in mLeaderboard)
                 {
                     Facebook.LeaderboardEntry lbEntry = entry;
                     FacebookManager.Instance.RequestPicture (entry.Id, 50, 50, false, (Texture2D texture) => {
                         lbEntry.Picture = texture;
+                        picturesPending--;
                     }, (string reason) => {
-
+                        picturesPending--;
                     });
                 }
             }, (string reason) => {
-                
+                Debug.LogError(reason);
             });
 
             StartCoroutine("LoadEntries");
@@ -50,9 +53,9 @@ public class LeaderboardManager : MonoBehaviour
 
     IEnumerator LoadEntries()
     {
-        // Entries are built after a fixed 5-second wait; if scores or pictures arrive later, the
-        // list is missing or the pictures are blank.
-        yield return new WaitForSeconds(5);
+        // Entries are built once the scores and each picture request have answered.
+        while (mLeaderboard == null || picturesPending > 0)
+            yield return null;
 
         if (mLeaderboard != null)
         {
@@ -64,7 +67,8 @@ public class LeaderboardManager : MonoBehaviour
                 instantiatedEntry.transform.SetParent(GameObject.Find("Panel_ScrollView").transform, false);
                 UnityEngine.UI.Text[] EntryText = instantiatedEntry.GetComponentsInChildren<UnityEngine.UI.Text>();
                 UnityEngine.UI.Image imgs = instantiatedEntry.GetComponentInChildren<UnityEngine.UI.Image>();
-                imgs.sprite = Sprite.Create(entry.Picture, new Rect(0, 0, 50, 50), new Vector2(.5f, .5f));
+                if (entry.Picture != null)
+                    imgs.sprite = Sprite.Create(entry.Picture, new Rect(0, 0, 50, 50), new Vector2(.5f, .5f));
                 // This relies on the prefab having at least three Text children, ordered as rank,
                 // name and score.
                 EntryText[0].text = "" + rank;

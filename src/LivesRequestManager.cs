@@ -16,6 +16,7 @@ public class LivesRequestManager : MonoBehaviour
 	List<string> friend_ids = new List <string> ();
 	GameObject instantiatedEntry;
 	int entrycount;
+	int picturesPending;
 	public GameObject prefabEntry;
 
 	public GameObject loadingScreen;
@@ -43,23 +44,25 @@ public class LivesRequestManager : MonoBehaviour
 
 
 				mFriends = friends;
+				picturesPending = mFriends.Count;
 
 				foreach (var friendEntry in mFriends) {
 
 					FacebookManager.Instance.RequestPicture (friendEntry.Id, 50, 50, false, texture => {
 
 						friendEntry.Picture = texture;
+						picturesPending--;
 
 					}, reason => {
-			
+						picturesPending--;
 					});
 
 				}
 
-			}, reason => {});
+			}, reason => Debug.LogError (reason));
 
-			// This starts alongside the fetch, not from its callback. It waits a fixed 10 seconds
-			// and then builds from whatever mFriends holds at that moment.
+			// This starts alongside the fetch, not from its callback. It waits until the friends
+			// and each of their picture requests have answered, and then builds.
 			StartCoroutine ("PopulateUI");
 		}
 
@@ -68,7 +71,8 @@ public class LivesRequestManager : MonoBehaviour
 	IEnumerator PopulateUI ()
 	{
 		Debug.Log ("PopulateUI");
-		yield return new WaitForSeconds (10f);
+		while (mFriends == null || picturesPending > 0)
+			yield return null;
 		LoadFriends ();
 	}
 
@@ -92,7 +96,8 @@ public class LivesRequestManager : MonoBehaviour
 
 				Image image = instantiatedEntry.GetComponentInChildren<Image> ();
 				// The fixed 50x50 rectangle matches the 50x50 size asked for in RequestPicture.
-				image.sprite = Sprite.Create (entry.Picture, new Rect (0, 0, 50, 50), new Vector2 (0.5f, 0.5f));
+				if (entry.Picture != null)
+					image.sprite = Sprite.Create (entry.Picture, new Rect (0, 0, 50, 50), new Vector2 (0.5f, 0.5f));
 				Text buttonEntry = instantiatedEntry.GetComponentInChildren<Text> ();
 				buttonEntry.text = " " + entry.FirstName + " " + entry.LastName;
 				instantiatedEntry.name = "UserId" + entry.Id;

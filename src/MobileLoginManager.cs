@@ -26,6 +26,11 @@ public class MobileLoginManager : MonoBehaviour {
 		InitLogin ();
 
 	}
+
+	// The event is static, so a destroyed manager must leave it.
+	void OnDestroy () {
+		InitScript.OnGetUserData -= AddFreeCoins;
+	}
 		
 	private void InitLogin() {
 		
@@ -169,6 +174,7 @@ public class MobileLoginManager : MonoBehaviour {
 		} else {
 			errorMessage = string.Format("Error {0}: {1}", error.HttpCode, error.ErrorMessage);
 		}
+		Debug.LogError (errorMessage);
 		
 		// If not login to PlayFab and FB is login, logout from facebook
 		if (FB.IsLoggedIn) {

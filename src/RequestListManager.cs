@@ -15,6 +15,7 @@ public class RequestListManager : MonoBehaviour {
 
 	List<AppRequest> mAppRequests;
 	List<AppRequest> mSelectedAppRequests = new List<AppRequest>();
+	int picturesPending;
 
 	//Add your object ID here
 	public string objectId = "YOUR_OBJECT_ID";
@@ -53,27 +54,30 @@ public class RequestListManager : MonoBehaviour {
 
 		if (FacebookManager.Instance.LoggedIn) {
 
+			mAppRequests = null;
 			FacebookManager.Instance.ReadAllRequests (appRequests => {
 				
 				
 				mAppRequests = appRequests;
+				picturesPending = mAppRequests.Count;
 				
 				foreach (var item in mAppRequests) {
 					
 					FacebookManager.Instance.RequestPicture (item.FromId, 50, 50, false, texture => {
 
 						item.Picture = texture;
+						picturesPending--;
 
 					}, reason => {
-
+						picturesPending--;
 					});
 					
 				}
 				
-			}, reason =>{});
+			}, reason => Debug.LogError (reason));
 			
-			// This starts alongside the fetch and waits a fixed 5 seconds instead of waiting for
-			// the callback.
+			// This starts alongside the fetch and waits until the requests and each of their
+			// picture requests have answered.
 			StartCoroutine ("PopulateUI");
 		}
 		
@@ -81,7 +85,8 @@ public class RequestListManager : MonoBehaviour {
 	
 	IEnumerator PopulateUI (){
 		Debug.Log ("PopulateUI");
-		yield return new WaitForSeconds (5f);        
+		while (mAppRequests == null || picturesPending > 0)
+			yield return null;
 		LoadAppRequests ();
 	}
 	
@@ -95,6 +100,8 @@ public class RequestListManager : MonoBehaviour {
 			// new ones are added below.
 			Destroy(child.gameObject);
 		}
+		// The rows' toggles are gone, and so is what they had selected.
+		mSelectedAppRequests.Clear ();
 
 		if (mAppRequests != null) {
 			acceptButton.interactable = true;
@@ -108,7 +115,8 @@ public class RequestListManager : MonoBehaviour {
 				Image[] images = instantiatedEntry.GetComponentsInChildren<Image> ();		       
 				// images[0] is taken as the avatar and images[1] as the gift icon. This relies on
 				// the child order that GetComponentsInChildren returns for the prefab.
-				images [0].sprite = Sprite.Create (item.Picture, new Rect (0, 0, 50, 50), new Vector2 (0.5f, 0.5f));
+				if (item.Picture != null)
+					images [0].sprite = Sprite.Create (item.Picture, new Rect (0, 0, 50, 50), new Vector2 (0.5f, 0.5f));
 
 				Text buttonEntry = instantiatedEntry.GetComponentInChildren<Text> ();
 				string actionType = item.ActionType;

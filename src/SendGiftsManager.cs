@@ -16,6 +16,7 @@ public class SendGiftsManager : MonoBehaviour
 	List<string> friend_ids = new List <string> ();
 	GameObject instantiatedEntry;
 	int entrycount;
+	int picturesPending;
 	public GameObject prefabEntry;
 
 	//Add your object ID here
@@ -46,23 +47,25 @@ public class SendGiftsManager : MonoBehaviour
 
 
 				mFriends = friends;
+				picturesPending = mFriends.Count;
 
 				foreach (var friendEntry in mFriends) {
 
 					FacebookManager.Instance.RequestPicture (friendEntry.Id, 50, 50, false, texture => {
 
 						friendEntry.Picture = texture;
+						picturesPending--;
 
 					}, reason => {
-			
+						picturesPending--;
 					});
 
 				}
 
-			}, reason => {});
+			}, reason => Debug.LogError (reason));
 
-			// This waits a fixed 5 seconds alongside the fetch, then builds from whatever mFriends
-			// holds.
+			// This runs alongside the fetch and builds once the friends and each of their picture
+			// requests have answered.
 			StartCoroutine ("PopulateUI");
 		}
 
@@ -71,7 +74,8 @@ public class SendGiftsManager : MonoBehaviour
 	IEnumerator PopulateUI ()
 	{
 		Debug.Log ("PopulateUI");
-		yield return new WaitForSeconds (5f);
+		while (mFriends == null || picturesPending > 0)
+			yield return null;
 		LoadFriends ();
 	}
 
@@ -95,7 +99,8 @@ public class SendGiftsManager : MonoBehaviour
 
 
 				Image image = instantiatedEntry.GetComponentInChildren<Image> ();
-				image.sprite = Sprite.Create (entry.Picture, new Rect (0, 0, 50, 50), new Vector2 (0.5f, 0.5f));
+				if (entry.Picture != null)
+					image.sprite = Sprite.Create (entry.Picture, new Rect (0, 0, 50, 50), new Vector2 (0.5f, 0.5f));
 				Text buttonEntry = instantiatedEntry.GetComponentInChildren<Text> ();
 				buttonEntry.text = " " + entry.FirstName + " " + entry.LastName;
 				instantiatedEntry.name = "UserId" + entry.Id;

@@ -27,11 +27,11 @@ public class SocialComponents : MonoBehaviour
 			new System.Uri ( "https://fb.me/YOUR_APP_LINK_ID" ),
 			null,
 			delegate(IAppInviteResult result) {
-				// 1000 coins are granted whenever the result has a null Error.
+				// 1000 coins are granted only when the invite completes: no Error and not cancelled.
 				if(result.Error != null)
 				{
 					Debug.Log(result.Error);
-				} else {
+				} else if (!result.Cancelled) {
 					Debug.Log("Earned free coins for successfully invite friends");
 					InitScript.Instance.AddCoins(1000);
 				}
@@ -111,7 +111,9 @@ public class SocialComponents : MonoBehaviour
 				messageText.text="Unable to post";
 			});
 			
-		}, reason => {});
+		}, reason => {
+			messageText.text = "Unable to post";
+		});
 
 
 		

@@ -16,6 +16,13 @@ public class JobTests
 		graph ["saved_session"] = new JsonArray ("public_profile", "user_friends");
 	}
 
+	// A slow network: each Graph API answer takes longer than any of the screens' waits.
+	static void Slow (JsonObject graph)
+	{
+		SavedSession (graph);
+		graph ["latency"] = 21;
+	}
+
 	static string Text (string name)
 	{
 		return GameObject.Find (name).GetComponent<Text> ().text;
@@ -78,6 +85,8 @@ public class JobTests
 		app.Quit ().Graph (SavedSession).Start ();
 		Assert.Equal ((4, 11000), (InitScript.level, InitScript.Coins));
 		Assert.Equal ("11000", App.PlayFabData () ["coins"]);
+		app.Do ("load Lobby");
+		Assert.Equal ("12000", App.PlayFabData () ["coins"]);
 	}
 
 	[Fact]
@@ -85,6 +94,9 @@ public class JobTests
 	{
 		new App (graph => graph ["login_error"] = "User cancelled login").Start ().Do ("click FBLogin");
 		Assert.Null (App.PlayFabData ());
+
+		new App (graph => graph ["cancel_dialogs"] = true).Start ().Do ("click FBLogin");
+		Assert.True (GameObject.Find ("FBLogin").GetComponent<Button> ().interactable);
 
 		App app = new App ();
 		System.IO.File.WriteAllText (app.AccountsFile, "{\"fb-token-1001\":{\"PlayFabId\":\"1\",\"Banned\":true}}");
@@ -116,6 +128,9 @@ public class JobTests
 		new App (SavedSession).Start ().Do ("click DisplaySocialUI", "click FriendsLeaderboardButton", "wait 5");
 		Assert.Equal (new [] { "1", "Carol White", "500", "2", "Bob Jones", "300", "3", "Alice Smith", "120" }, App.Texts ("Panel_ScrollView"));
 		Assert.Equal (new [] { "1003", "1002", "1001" }, App.Pictures ("Panel_ScrollView"));
+
+		new App (Slow).Start ().Do ("click DisplaySocialUI", "click FriendsLeaderboardButton", "wait 45");
+		Assert.Equal (new [] { "1003", "1002", "1001" }, App.Pictures ("Panel_ScrollView"));
 	}
 
 	[Fact]
@@ -128,6 +143,9 @@ public class JobTests
 		Assert.Contains ("/1001/picture", App.Pictures ("UserPic").Single ());
 		Assert.Equal (new [] { "1", "Carol White", "500", "2", "Bob Jones", "300", "3", "Alice Smith", "120" }, App.Texts ("FriendsListPanel_ScrollView"));
 		Assert.Equal ("10000", App.PlayFabData () ["coins"]);
+
+		new App (graph => graph ["latency"] = 21).Start ("Canvas").Do ("wait 45");
+		Assert.Equal (new [] { "1003", "1002", "1001" }, App.Pictures ("FriendsListPanel_ScrollView"));
 	}
 
 	[Fact]
@@ -139,6 +157,9 @@ public class JobTests
 		Assert.Equal ("https://pictures.example/eve.png", App.Pictures ("InvitableFriendsPanel_ScrollView") [1]);
 		app.Do ("toggle SelectAll", "toggle UserIdinv-2002", "click Invite");
 		Assert.Equal (new [] { "inv-2001:", "inv-2003:" }, Sent ());
+
+		new App (Slow).Start ().Do ("click DisplaySocialUI", "click InviteFriendsButton", "wait 22");
+		Assert.Equal (new [] { "Dan Brown", "Eve Black", "Fay Green" }, App.Texts ("InvitableFriendsPanel_ScrollView"));
 	}
 
 	[Fact]
@@ -149,6 +170,9 @@ public class JobTests
 
 		new App ().Start ().Do ("click ShowAppInvitesPanel", "click AppInviteFriends");
 		Assert.Equal (10000, InitScript.Coins);
+
+		new App (graph => { SavedSession (graph); graph ["cancel_dialogs"] = true; }).Start ().Do ("click ShowAppInvitesPanel", "click AppInviteFriends");
+		Assert.Equal ("10000", App.PlayFabData () ["coins"]);
 	}
 
 	[Fact]
@@ -157,6 +181,9 @@ public class JobTests
 		new App (SavedSession).Start ().Do ("click ShowSendGiftsPanel", "wait 5", "toggle UserId1002", "toggle UserId1003", "toggle UserId1002", "click SendGifts");
 		Assert.Equal (new [] { " Bob Jones", " Carol White" }, App.Texts ("AskLivesPanel_ScrollView"));
 		Assert.Equal (new [] { "1003:sendgift" }, Sent ());
+
+		new App (Slow).Start ().Do ("click ShowSendGiftsPanel", "wait 45");
+		Assert.Equal (new [] { "1002", "1003" }, App.Pictures ("AskLivesPanel_ScrollView"));
 	}
 
 	[Fact]
@@ -165,6 +192,9 @@ public class JobTests
 		new App (SavedSession).Start ().Do ("click ShowAskLivesPanel", "wait 10", "toggle UserId1002", "click AskLives");
 		Assert.Equal (new [] { "1002", "1003" }, App.Pictures ("AskLivesPanel_ScrollView"));
 		Assert.Equal (new [] { "1002:askforlife" }, Sent ());
+
+		new App (Slow).Start ().Do ("click ShowAskLivesPanel", "wait 45");
+		Assert.Equal (new [] { "1002", "1003" }, App.Pictures ("AskLivesPanel_ScrollView"));
 	}
 
 	[Fact]
@@ -178,6 +208,13 @@ public class JobTests
 		Assert.Null (GameObject.Find ("AppRequestsPanel"));
 		app.Do ("click ShowAppRequestsPanel", "wait 5");
 		Assert.Equal (new [] { "Carol White" }, App.Texts ("RequestListPanel_ScrollView"));
+
+		app = new App (SavedSession).Start ().Do ("click ShowAppRequestsPanel", "wait 5", "toggle ObjectRequestId5001", "click CloseAppRequestsPanel");
+		app.Do ("click ShowAppRequestsPanel", "wait 5", "toggle ObjectRequestId5001", "click AcceptRequest");
+		Assert.Equal ("10100", App.PlayFabData () ["coins"]);
+
+		new App (Slow).Start ().Do ("click ShowAppRequestsPanel", "wait 45");
+		Assert.Equal (new [] { "1002", "gift", "1003" }, App.Pictures ("RequestListPanel_ScrollView"));
 	}
 
 	[Fact]

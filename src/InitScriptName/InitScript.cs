@@ -132,7 +132,8 @@ namespace InitScriptName{
 						int.TryParse (result.Data ["xp"].Value, out xp);
 						float.TryParse (result.Data ["level_progress"].Value, out levelProgress);
 
-						OnGetUserData ();
+						if (OnGetUserData != null)
+							OnGetUserData ();
 					} 
 
 				}, (error) => {
@@ -146,7 +147,8 @@ namespace InitScriptName{
 				level = PlayerPrefs.GetInt ("level");
 				xp = PlayerPrefs.GetInt ("xp");
 				levelProgress = PlayerPrefs.GetFloat ("level_progress");
-				OnGetUserData ();
+				if (OnGetUserData != null)
+					OnGetUserData ();
 			}
 		}
 

@@ -1,6 +1,8 @@
 // Stand-in for the Facebook SDK for Unity and the Graph API (Facebook.Unity): answers from one
 // player's social graph, read by FB.Init from the JSON file that the FB_GRAPH_FILE setting names.
-// What the player sends, deletes and posts is recorded in that graph, in memory, and logged.
+// What the player sends, deletes and posts is recorded in that graph, in memory, and logged. The
+// graph's "latency" is how many seconds of game time each Graph API answer takes (none by default),
+// and with "cancel_dialogs" the player cancels the login, request and invite dialogs.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -32,6 +34,7 @@ namespace Facebook.Unity
 	{
 		string Error { get; }
 		string RawResult { get; }
+		bool Cancelled { get; }
 	}
 
 	public interface ILoginResult : IResult
@@ -56,6 +59,7 @@ namespace Facebook.Unity
 		public string Error { get; set; }
 		public string RawResult { get; set; }
 		public Texture2D Texture { get; set; }
+		public bool Cancelled { get; set; }
 
 		public static Result Ok (JsonNode answer)
 		{
@@ -65,6 +69,12 @@ namespace Facebook.Unity
 		public static Result Fail (string error)
 		{
 			return new Result { Error = error, RawResult = new JsonObject { ["error"] = new JsonObject { ["message"] = error } }.ToJsonString () };
+		}
+
+		public static Result Cancel (string dialog)
+		{
+			Debug.Log ("Facebook: " + dialog + " dialog cancelled");
+			return new Result { Cancelled = true, RawResult = new JsonObject { ["cancelled"] = true }.ToJsonString () };
 		}
 	}
 
@@ -119,6 +129,10 @@ namespace Facebook.Unity
 				callback (Result.Fail (error));
 				return;
 			}
+			if (Cancelling) {
+				callback (Result.Cancel ("login"));
+				return;
+			}
 			StartSession (permissions.Except (Strings (graph ["declined_permissions"])));
 			Debug.Log ("Facebook: logged in " + AccessToken.CurrentAccessToken.UserId + " with " + string.Join (",", granted));
 			callback (Result.Ok (new JsonObject { ["access_token"] = AccessToken.CurrentAccessToken.TokenString }));
@@ -140,7 +154,8 @@ namespace Facebook.Unity
 
 		public static void API (string query, HttpMethod method, FacebookDelegate<IGraphResult> callback, WWWForm formData = null)
 		{
-			callback (Answer (query, method, formData == null ? new Dictionary<string, string> () : formData.fields));
+			Result answer = Answer (query, method, formData == null ? new Dictionary<string, string> () : formData.fields);
+			Engine.After ((float?)graph ["latency"] ?? 0, () => callback (answer));
 		}
 
 		public static void AppRequest (string message, OGActionType actionType, string objectId, IEnumerable<string> to, string data, string title, FacebookDelegate<IAppRequestResult> callback)
@@ -158,20 +173,18 @@ namespace Facebook.Unity
 			public static void AppInvite (Uri appLinkUrl, Uri previewImageUrl, FacebookDelegate<IAppInviteResult> callback)
 			{
 				Debug.Log ("Facebook: app invite " + appLinkUrl + (IsLoggedIn ? "" : " refused, no one is logged in"));
-				callback (IsLoggedIn ? Result.Ok (new JsonObject { ["didComplete"] = true }) : Result.Fail ("No one is logged in"));
+				callback (!IsLoggedIn ? Result.Fail ("No one is logged in") : Cancelling ? Result.Cancel ("app invite") : Result.Ok (new JsonObject { ["didComplete"] = true }));
 			}
 		}
 
-		// One request per recipient; with no recipient the dialog is closed and nothing is sent.
+		// One request per recipient; with no recipient the dialog is cancelled and nothing is sent.
 		static Result SendRequest (string message, IEnumerable<string> to, string data)
 		{
 			string[] recipients = to == null ? new string[0] : to.ToArray ();
 			if (!IsLoggedIn)
 				return Result.Fail ("No one is logged in");
-			if (recipients.Length == 0) {
-				Debug.Log ("Facebook: request dialog closed, nothing sent");
-				return Result.Ok (new JsonObject { ["cancelled"] = true });
-			}
+			if (recipients.Length == 0 || Cancelling)
+				return Result.Cancel ("request");
 			string id = (++sentRequests).ToString ();
 			foreach (string recipient in recipients) {
 				Records ("sent_requests").Add (new JsonObject { ["request"] = id, ["to"] = recipient, ["message"] = message, ["data"] = data });
@@ -255,6 +268,8 @@ namespace Facebook.Unity
 			}
 			return Result.Fail ("Unknown path components: /" + parts [0]);
 		}
+
+		static bool Cancelling { get { return (bool?)graph ["cancel_dialogs"] ?? false; } }
 
 		// Everyone the graph knows, by id: the player, the friends, the scores' users and the requests' senders.
 		static Dictionary<string, string> People ()

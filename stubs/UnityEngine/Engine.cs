@@ -1,6 +1,7 @@
 // Stand-in for the Unity engine: the driver, the stand-in's own and not Unity API. The start and the
 // tests load scenes with it, run frames of game time, send OnApplicationPause and quit.
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
@@ -97,6 +98,24 @@ namespace UnityEngine
 			PlayerPrefs.Save ();
 		}
 
+		// Runs action once that much game time has passed, at once when none.
+		internal static void After (float seconds, Action action)
+		{
+			if (seconds <= 0) {
+				action ();
+				return;
+			}
+			Coroutine coroutine = new Coroutine { routine = Later (seconds, action) };
+			coroutines.Add (coroutine);
+			coroutine.Step ();
+		}
+
+		static IEnumerator Later (float seconds, Action action)
+		{
+			yield return new WaitForSeconds (seconds);
+			action ();
+		}
+
 		// Unity logs what a script throws and goes on.
 		public static void Call (Action action)
 		{
@@ -165,6 +184,9 @@ namespace UnityEngine
 			gameObject.transform.Attach (null);
 			roots.Remove (gameObject);
 			Refresh (gameObject);
+			foreach (MonoBehaviour behaviour in Tree (gameObject).SelectMany (g => g.components.OfType<MonoBehaviour> ()).ToArray ())
+				if (behaviour.awoken)
+					Send (behaviour, "OnDestroy");
 		}
 	}
 }
