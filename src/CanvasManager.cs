@@ -278,6 +278,7 @@ public class CanvasManager : MonoBehaviour {
 			yield return www;
 			// Getting the user image and storing it in profilePic texture
 			profilePic = www.texture;
+			www.Dispose ();
 			// Assign the user image to the UI image
 			userPic.sprite = Sprite.Create(profilePic, new Rect(0, 0, 50, 50),  new Vector2(0, 0));
 		}

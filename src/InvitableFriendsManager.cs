@@ -180,6 +180,7 @@ public class InvitableFriendsManager : MonoBehaviour
         yield return www;
 
         www.LoadImageIntoTexture(picTexture);
+        www.Dispose();
 
         callback(picTexture);
     }

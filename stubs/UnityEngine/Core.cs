@@ -181,7 +181,7 @@ namespace UnityEngine
 	}
 
 	// There is no network here: a download is done at once and gives a blank picture named after its url.
-	public class WWW
+	public class WWW : IDisposable
 	{
 		readonly string url;
 
@@ -197,6 +197,10 @@ namespace UnityEngine
 		public void LoadImageIntoTexture (Texture2D texture)
 		{
 			texture.name = url;
+		}
+
+		public void Dispose ()
+		{
 		}
 	}
 
