@@ -254,9 +254,9 @@ public class FacebookManager
 		Facebook.Profile profile   = new Facebook.Profile();
 		JSONNode rootNode = JSON.Parse(json);
 		
-		profile.Id			= (string) rootNode["id"];
-		profile.FirstName 	= (string) rootNode["first_name"];
-		profile.LastName 	= (string) rootNode["last_name"];
+		profile.Id			= rootNode["id"];
+		profile.FirstName 	= rootNode["first_name"];
+		profile.LastName 	= rootNode["last_name"];
 		
 		return profile;
 	}
@@ -270,7 +270,7 @@ public class FacebookManager
 		for (int i = 0; i < data.Count; i++)
 		{
 			// Each entry in data is an object such as {"permission":"user_friends","status":"granted"}.
-			permissions.Add((string) data[i]["permission"]);
+			permissions.Add(data[i]["permission"]);
 		}
 
 		return permissions;
@@ -288,9 +288,9 @@ public class FacebookManager
 		for (int i = 0; i < data.Count; i++)
 		{
 			Facebook.Profile friend = new Facebook.Profile();
-			friend.Id			= (string) data[i]["id"];
-			friend.FirstName 	= (string) data[i]["first_name"];
-			friend.LastName 	= (string) data[i]["last_name"];
+			friend.Id			= data[i]["id"];
+			friend.FirstName 	= data[i]["first_name"];
+			friend.LastName 	= data[i]["last_name"];
 
 			friends.Add(friend);
 		}
@@ -307,9 +307,9 @@ public class FacebookManager
         for (int i = 0; i < data.Count; i++)
         {
             Facebook.InvitableFriend invitableFriend = new Facebook.InvitableFriend();
-            invitableFriend.Id = (string)data[i]["id"];
-            invitableFriend.Name = (string)data[i]["name"];
-            invitableFriend.PictureURL = (string)data[i]["picture"]["data"]["url"];
+            invitableFriend.Id = data[i]["id"];
+            invitableFriend.Name = data[i]["name"];
+            invitableFriend.PictureURL = data[i]["picture"]["data"]["url"];
 
             invitableFriends.Add(invitableFriend);
         }
@@ -326,13 +326,13 @@ public class FacebookManager
 		for (int i = 0; i < data.Count; i++)
 		{
 			Facebook.AppRequest appRequest = new Facebook.AppRequest();
-			appRequest.Id = (string)data[i]["id"];
-			appRequest.FromName = (string)data[i]["from"]["name"];
-			appRequest.FromId = (string)data[i]["from"]["id"];
-			appRequest.ActionType = (string)data[i]["data"];
-            appRequest.Message = (string)data[i]["message"];
+			appRequest.Id = data[i]["id"];
+			appRequest.FromName = data[i]["from"]["name"];
+			appRequest.FromId = data[i]["from"]["id"];
+			appRequest.ActionType = data[i]["data"];
+            appRequest.Message = data[i]["message"];
 
-			string jsonData = (string)data[i]["data"];
+			string jsonData = data[i]["data"];
 
 
 			// Requests without a data payload are dropped, which also skips any request sent
@@ -359,10 +359,10 @@ public class FacebookManager
 		for (int i = 0; i < data.Count ; i++)
         {
 			Facebook.LeaderboardEntry entry = new Facebook.LeaderboardEntry();
-			entry.Id			= (string) data[i]["user"]["id"];
-			entry.Name 			= (string) data[i]["user"]["name"];
+			entry.Id			= data[i]["user"]["id"];
+			entry.Name 			= data[i]["user"]["name"];
 			// A missing or non-numeric score becomes 0.
-			entry.Score			= (int) data[i]["score"].AsInt;
+			entry.Score			= data[i]["score"].AsInt;
 		
 			leaderboard.Add(entry);
 		}
