@@ -441,10 +441,9 @@ public class FacebookManager
             else
             {
                 Debug.Log(result.RawResult);
-                // This local shadows the field; the field is only filled through
-                // SetInvitableFriends.
-                List<Facebook.InvitableFriend> mInvitableFriends = DeserializeInvitableFriends(result.RawResult);
-                successCallback(mInvitableFriends);
+                // The field is only filled through SetInvitableFriends.
+                List<Facebook.InvitableFriend> invitableFriends = DeserializeInvitableFriends(result.RawResult);
+                successCallback(invitableFriends);
             }
         });
     }
