@@ -30,12 +30,12 @@ public class InvitableFriendsManager : MonoBehaviour
         if (mInvitableFriends != null)
             LoadInvitableFriends();
         else
-            CalInvitableFriends();             
+            CallInvitableFriends();             
     }
 
-    private void CalInvitableFriends()
+    private void CallInvitableFriends()
     {
-        Debug.Log("CalInvitableFriends");
+        Debug.Log("CallInvitableFriends");
         if (FacebookManager.Instance.LoggedIn)
         {
             // The pictures load asynchronously, after this callback; the list is drawn once all
@@ -84,10 +84,10 @@ public class InvitableFriendsManager : MonoBehaviour
             {
                 instantiatedEntry = Instantiate(prefabEntry, transform.position, transform.rotation) as GameObject;
                 instantiatedEntry.transform.SetParent(GameObject.Find("InvitableFriendsPanel_ScrollView").transform, false);
-                UnityEngine.UI.Image imgs = instantiatedEntry.GetComponentInChildren<UnityEngine.UI.Image>();
+                UnityEngine.UI.Image image = instantiatedEntry.GetComponentInChildren<UnityEngine.UI.Image>();
                 // The sprite rect is the whole picture, which LoadImageIntoTexture sizes to the
                 // downloaded image, whatever the requested 64 by 64.
-                imgs.sprite = Sprite.Create(entry.Picture, new Rect(0, 0, entry.Picture.width, entry.Picture.height), new Vector2(.5f, .5f));
+                image.sprite = Sprite.Create(entry.Picture, new Rect(0, 0, entry.Picture.width, entry.Picture.height), new Vector2(.5f, .5f));
                 UnityEngine.UI.Text EntryText = instantiatedEntry.GetComponentInChildren<UnityEngine.UI.Text>();
                 EntryText.text = "" + entry.Name;
                 instantiatedEntry.name = "UserId" + entry.Id;
@@ -112,11 +112,11 @@ public class InvitableFriendsManager : MonoBehaviour
     {
         Debug.Log("Invite friends to play this game...");
         
-        string toString = string.Join(",", friend_ids.ToArray());
-        Debug.Log("friend_ids:" + toString);
+        string friendIds = string.Join(",", friend_ids.ToArray());
+        Debug.Log("friend_ids:" + friendIds);
 
-        var listStrings = friend_ids.ToArray();
-        foreach (var friend in listStrings)
+        var recipients = friend_ids.ToArray();
+        foreach (var friend in recipients)
         {
             print(friend);
         }
@@ -128,25 +128,25 @@ public class InvitableFriendsManager : MonoBehaviour
         
     }
 
-    public void ToggleClicked(string value, Toggle toggle)
+    public void ToggleClicked(string friendId, Toggle toggle)
     {
-        Debug.Log("ToggleClicked entry.Id :" + value);
+        Debug.Log("ToggleClicked entry.Id :" + friendId);
 
         bool toggleIsOn = toggle.GetComponent<Toggle>().isOn;
         if (toggleIsOn)
         {
-            Debug.Log("toggleId:" + value + " isOn");
+            Debug.Log("toggleId:" + friendId + " isOn");
             // Adding is not checked for duplicates; Remove takes out only one copy.
-            friend_ids.Add(value);
+            friend_ids.Add(friendId);
         }
         else
         {
-            Debug.Log("toggleId:" + value + " isOff");
-            friend_ids.Remove(value);
+            Debug.Log("toggleId:" + friendId + " isOff");
+            friend_ids.Remove(friendId);
         }
 
-        string toString = string.Join(",", friend_ids.ToArray());
-        Debug.Log("friend_ids:" + toString);
+        string friendIds = string.Join(",", friend_ids.ToArray());
+        Debug.Log("friend_ids:" + friendIds);
     }
 
     public void ToggleSelectAllClicked()

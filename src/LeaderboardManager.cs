@@ -66,9 +66,9 @@ public class LeaderboardManager : MonoBehaviour
                 instantiatedEntry = Instantiate(prefabEntry, transform.position, transform.rotation) as GameObject;
                 instantiatedEntry.transform.SetParent(GameObject.Find("Panel_ScrollView").transform, false);
                 UnityEngine.UI.Text[] EntryText = instantiatedEntry.GetComponentsInChildren<UnityEngine.UI.Text>();
-                UnityEngine.UI.Image imgs = instantiatedEntry.GetComponentInChildren<UnityEngine.UI.Image>();
+                UnityEngine.UI.Image image = instantiatedEntry.GetComponentInChildren<UnityEngine.UI.Image>();
                 if (entry.Picture != null)
-                    imgs.sprite = Sprite.Create(entry.Picture, new Rect(0, 0, 50, 50), new Vector2(.5f, .5f));
+                    image.sprite = Sprite.Create(entry.Picture, new Rect(0, 0, 50, 50), new Vector2(.5f, .5f));
                 // This relies on the prefab having at least three Text children, ordered as rank,
                 // name and score.
                 EntryText[0].text = "" + rank;

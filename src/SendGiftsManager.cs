@@ -126,8 +126,8 @@ public class SendGiftsManager : MonoBehaviour
 	
 		string[] recipients = friend_ids.ToArray ();
 
-		foreach (string fo in recipients)
-			print (fo);
+		foreach (string recipient in recipients)
+			print (recipient);
 		
 		// objectId comes from the inspector field, and the recipients are the ticked ids in toggle
 		// order.
@@ -151,16 +151,16 @@ public class SendGiftsManager : MonoBehaviour
 	/// friend_ids holds the ids of ticked rows. Ticking adds an id; unticking removes one
 	/// occurrence of it.
 	/// </summary>
-	public void ToggleClicked (string value, Toggle toggle)
+	public void ToggleClicked (string friendId, Toggle toggle)
 	{
-		Debug.Log ("ToggleClicked entry.Id :" + value);
+		Debug.Log ("ToggleClicked entry.Id :" + friendId);
 		bool toggle_is_on = toggle.GetComponent<Toggle> ().isOn;
 		if (toggle_is_on) {
-			Debug.Log ("toggleId:" + value + " isOn");
-			friend_ids.Add (value);
+			Debug.Log ("toggleId:" + friendId + " isOn");
+			friend_ids.Add (friendId);
 		} else {
-			Debug.Log ("toggleId:" + value + " isOff");
-			friend_ids.Remove (value);
+			Debug.Log ("toggleId:" + friendId + " isOff");
+			friend_ids.Remove (friendId);
 		}
 
 		var friendIds = string.Join (",", friend_ids.ToArray ());
